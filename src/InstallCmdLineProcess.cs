@@ -192,5 +192,13 @@ namespace InstallTasks
       return true;
     }
 
+    /// <summary>
+    /// True when the current process runs in session 0, the session of the services.
+    /// </summary>
+    public Boolean VerifyCurrentProcessSessionID()
+    {
+      return Process.GetCurrentProcess().SessionId == 0;
+    }
+
   }
 }

@@ -116,5 +116,69 @@ namespace InstallTasks
       return false;
     }
 
+    /// <summary>
+    /// The timeout is in seconds. outMsg holds the exception text when the service cannot be
+    /// started or does not reach Running in time.
+    /// </summary>
+    public Boolean StartService(int inTimeout, ref string outMsg)
+    {
+      if(m_sv == null)
+      {
+        outMsg = "NULL parameter";
+        return false;
+      }
+
+      try
+      {
+        // 1= clear the message
+        outMsg = "";
+
+        // 2= start the service and wait for it to run
+        m_sv.Start();
+        m_sv.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(inTimeout));
+        return true;
+      }
+
+      // 3= failure starting the service
+      catch ( Exception e )
+      {
+        outMsg = e.Message;
+      }
+
+      return false;
+    }
+
+    /// <summary>
+    /// The timeout is in seconds. outMsg holds the exception text when the service cannot be
+    /// stopped or does not reach Stopped in time.
+    /// </summary>
+    public Boolean StopService(int inTimeout, ref string outMsg)
+    {
+      if(m_sv == null)
+      {
+        outMsg = "NULL parameter";
+        return false;
+      }
+
+      try
+      {
+        // 1= clear the message
+        outMsg = "";
+
+        // 2= stop the service and wait for it to stop
+        m_sv.Stop();
+        m_sv.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(inTimeout));
+        return true;
+      }
+
+      // 3= failure stopping the service
+      catch ( Exception e )
+      {
+        outMsg = e.Message;
+      }
+
+      return false;
+    }
+
   }
 }

@@ -739,7 +739,7 @@ namespace InstallTasks
 			
 		}
 		
-		public int StopRalnezoShMon(int inTimeout)
+		public int StopDcsShMon(int inTimeout)
 		{
 			String msg;
 			String cmdOutput;

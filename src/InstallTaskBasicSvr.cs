@@ -63,6 +63,49 @@ namespace InstallTasks
 		}    
 
 		/// <summary>
+		/// Installs drivers in the reverse of BasicUninstallDrivers. It stops at the first failure,
+		/// returning -1 for a failed step or 1 when the grouped iSCSI or FC install fails.
+		/// </summary>
+		public int BasicInstallDrivers()
+		{
+			string sArgs = String.Empty;
+
+			StringSpaceFormat(m_strTargetDir + "inf\\" + "DcsSup.inf", ref sArgs);
+			if (InstallPNPDriver("DcsSup.sys", sArgs, 12000000, true) != 0)
+				return -1;
+			StringSpaceFormat(m_strTargetDir + "inf\\" + "DcsPoll.inf", ref sArgs);
+			if (InstallPNPDriver("DcsPoll.sys", sArgs, 12000000, true) != 0)
+				return -1;
+			StringSpaceFormat(m_strTargetDir + "inf\\" + "DcsTracer52.inf", ref sArgs);
+			if (InstallPNPDriver("DcsTracer.sys", sArgs, 12000000, true) != 0)
+				return -1;
+
+			// Install iScsi Bus driver, then sp and fc drivers
+			if (SANmelodyInstallDrivers() != 0)
+				return 1;
+
+			StringSpaceFormat(m_strTargetDir + "inf\\" + "DcsFcEng.inf", ref sArgs);
+			if (InstallPNPDriver("DcsFcEng.sys", sArgs, 12000000, true) != 0)
+				return -1;
+			StringSpaceFormat(m_strTargetDir + "inf\\" + "DcsSp.inf", ref sArgs);
+			if (InstallPNPDriver("DcsSp.sys", sArgs, 12000000, true) != 0)
+				return -1;
+
+			// Install Port manager filter driver, "-V" and then "-D"
+			if (LaunchApp("AddFilter.exe", m_strTargetDir, "-install DcsPMF -V", 12000000) != 0)
+				return -1;
+			if (LaunchApp("AddFilter.exe", m_strTargetDir, "-install DcsPMF -D", 12000000) != 0)
+				return -1;
+
+			// Install NULL driver
+			int val = -1;
+			if (BasicInstallDriversNULL() == 0)
+				val = ~val;
+
+			return val;
+		}
+
+		/// <summary>
 		/// Removes drivers roughly in the reverse of install order. It stops at the first failure,
 		/// returning -1 for a failed step or 1 when a grouped FC or iSCSI removal fails.
 		/// </summary>
@@ -1196,6 +1239,17 @@ namespace InstallTasks
 			return;
 		}
         
+		/// <summary>
+		/// Returns once no process shows the "Found New Hardware Wizard" window, checking once a
+		/// second.
+		/// </summary>
+		public void WaitFoundNewHardwareWizardClose()
+		{
+			while (Array.Exists(System.Diagnostics.Process.GetProcesses(),
+					p => p.MainWindowTitle == "Found New Hardware Wizard"))
+				System.Threading.Thread.Sleep(1000);
+		}
+
 		/// <summary>
 		/// Writes the resolved address as the default iSNS server for the Microsoft initiator, then
 		/// registers it through WMI. Returns 1 if the address cannot be resolved or the key cannot
