@@ -119,8 +119,9 @@ namespace InstallTasks
     }
 
     /// <summary>
-    /// Returns true when no matching process is found. Stops at the first process that times out or
-    /// exits with a nonzero code, so later matches are left alone.
+    /// Returns true when no matching process is found, or when every match has exited after being
+    /// killed, whatever its exit code. Stops at the first process that times out, so later matches
+    /// are left alone.
     /// </summary>
     public Boolean AbortCmd(Int32 inTimeout, ref string outMsg)
     {
@@ -159,17 +160,8 @@ namespace InstallTasks
           {
             if(m_pro.WaitForExit(inTimeout) == true)
             {
-              // 5= process exited successfully
-              if(m_pro.ExitCode == 0)
-              {
-                continue;
-              }
-              else
-              {
-                Int32 e = m_pro.ExitCode;
-                outMsg = e.ToString();
-                return false;
-              }
+              // 5= the killed process has exited
+              continue;
             }
             else
             {
