@@ -917,11 +917,9 @@ namespace InstallTasks
 				100000,
 				true);
 
-			// The trailing space in this file name is passed unchanged to both calls. The
-			// unregister path uses the same spelling.
-			StringSpaceFormat(m_strWinSysDir + "DcsMSiScsiInitConsole.dll ", 
+			StringSpaceFormat(m_strWinSysDir + "DcsMSiScsiInitConsole.dll", 
 						ref strArgs);
-			RegAsmDllFile("DcsMSiScsiInitConsole.dll ", 
+			RegAsmDllFile("DcsMSiScsiInitConsole.dll", 
 				m_strWinSysDir, 
 				strArgs, 
 				100000,
@@ -932,10 +930,10 @@ namespace InstallTasks
 		public int BasicUnregisterDllsISCSI()
 		{
 			string strArgs = String.Empty;
-			StringSpaceFormat(m_strWinSysDir + "DcsMSiScsiInitConsole.dll ", 
+			StringSpaceFormat(m_strWinSysDir + "DcsMSiScsiInitConsole.dll", 
 						ref strArgs);
 			strArgs = strArgs + " /u";
-			RegAsmDllFile("DcsMSiScsiInitConsole.dll ", 
+			RegAsmDllFile("DcsMSiScsiInitConsole.dll", 
 				m_strWinSysDir, 
 				strArgs, 
 				100000,
