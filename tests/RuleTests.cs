@@ -11,6 +11,50 @@ namespace InstallTasks.Tests
 	public class RuleTests : MachineTest
 	{
 		[Fact]
+		public void PathEntryIsAddedOnceAndRemovedWithItsSeparator()
+		{
+			const string c_environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+			SetValue(c_environment, "path", "A;B;C");
+			InstallTaskBasic task = new InstallTaskBasic();
+
+			task.ChangeEnvironmentVARPathValue("X", true);
+			task.ChangeEnvironmentVARPathValue("X", true);
+			task.ChangeEnvironmentVARPathValue("B", false);
+
+			Assert.Equal("A;C;X;", Value(c_environment, "path"));
+		}
+
+		[Theory]
+		[InlineData("Source", true, false)]
+		[InlineData("Destination", false, true)]
+		[InlineData(" both ", true, true)]
+		[InlineData(null, false, false)]
+		public void AimSetupTypeChoosesTheSides(string inType, bool inSource, bool inDestination)
+		{
+			if (inType != null)
+				SetValue(@"SOFTWARE\EvveVex Software", "AIMSetupType", inType);
+			InstallTaskBasicSvr task = new InstallTaskBasicSvr();
+
+			task.AIMGetInstallType();
+
+			Assert.Equal(inSource, task.m_bAIMSrc);
+			Assert.Equal(inDestination, task.m_bAIMDest);
+		}
+
+		[Theory]
+		[InlineData(0, "Running")]
+		[InlineData(1, "Stopped")]
+		public void MaestroServiceStopsOnlyWhenTheAgentIsInstalled(int inAgentInstalled, string inStatus)
+		{
+			SetValue(@"SOFTWARE\EvveVex Software\Maestro", "AgentInstalled", inAgentInstalled);
+			SetValue(@"SYSTEM\CurrentControlSet\Services\DMPerfss", "Status", "Running");
+
+			Assert.Equal(0, new InstallTaskBasicSvr().BasicStopMastroService());
+
+			Assert.Equal(inStatus, Value(@"SYSTEM\CurrentControlSet\Services\DMPerfss", "Status"));
+		}
+
+		[Fact]
 		public void AbortCmdStopsEveryProcessOfTheName()
 		{
 			string program = Path.Combine(s_root, "itsleeper");
