@@ -25,7 +25,7 @@ namespace InstallTasks.Tests
 			Assert.Equal(0, Run("base", "nmv", "aim", "preinstall"));
 
 			Assert.False(File.Exists(s_log));
-			Assert.Equal("Running", Value(@"SYSTEM\CurrentControlSet\Services\DcsStart", "Status"));
+			Assert.Equal("Running", Value(c_services + "DcsStart", "Status"));
 		}
 
 		[Fact]

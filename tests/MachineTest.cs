@@ -16,6 +16,8 @@ namespace InstallTasks.Tests
 		protected static readonly string s_product = Path.Combine(s_root, "SANmelody");
 		protected static readonly string s_windows = Path.Combine(s_root, "windows");
 		static readonly string s_bin = AppDomain.CurrentDomain.BaseDirectory;
+		protected const string c_services = @"SYSTEM\CurrentControlSet\Services\";
+		protected const string c_environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
 
 		static MachineTest()
 		{

@@ -8,8 +8,6 @@ namespace InstallTasks.Tests
 	/// </summary>
 	public class ModuleTaskTests : MachineTest
 	{
-		const string c_services = @"SYSTEM\CurrentControlSet\Services\";
-		const string c_environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
 
 		[Fact]
 		public void NmvInstallUnloadsCountersImportsAndInstallsTheDriver()

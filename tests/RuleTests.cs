@@ -13,7 +13,6 @@ namespace InstallTasks.Tests
 		[Fact]
 		public void PathEntryIsAddedOnceAndRemovedWithItsSeparator()
 		{
-			const string c_environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
 			SetValue(c_environment, "path", "A;B;C");
 			InstallTaskBasic task = new InstallTaskBasic();
 
@@ -47,11 +46,11 @@ namespace InstallTasks.Tests
 		public void MaestroServiceStopsOnlyWhenTheAgentIsInstalled(int inAgentInstalled, string inStatus)
 		{
 			SetValue(@"SOFTWARE\EvveVex Software\Maestro", "AgentInstalled", inAgentInstalled);
-			SetValue(@"SYSTEM\CurrentControlSet\Services\DMPerfss", "Status", "Running");
+			SetValue(c_services + "DMPerfss", "Status", "Running");
 
 			Assert.Equal(0, new InstallTaskBasicSvr().BasicStopMastroService());
 
-			Assert.Equal(inStatus, Value(@"SYSTEM\CurrentControlSet\Services\DMPerfss", "Status"));
+			Assert.Equal(inStatus, Value(c_services + "DMPerfss", "Status"));
 		}
 
 		[Fact]
