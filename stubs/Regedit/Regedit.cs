@@ -28,8 +28,9 @@ internal static class Regedit
 		RegistryKey key = null;
 		foreach (string line in lines)
 		{
-			Match m = s_key.Match(line.Trim());
-			if (m.Success || line.StartsWith("["))
+			string text = line.Trim();
+			Match m = s_key.Match(text);
+			if (m.Success || text.StartsWith("["))
 			{
 				if (key != null)
 					key.Close();
@@ -37,7 +38,7 @@ internal static class Regedit
 				continue;
 			}
 
-			m = s_value.Match(line.Trim());
+			m = s_value.Match(text);
 			if (key == null || !m.Success)
 				continue;
 			string name = m.Groups[1].Value == "@" ? "" : Unescape(m.Groups[2].Value);
