@@ -198,6 +198,7 @@ namespace InstallTasks
                 return 1;
 
             itb.LogMessages("SANmelody post-reboot tasks");
+            itb.SetProductType(true, m_bLite);
             // The base DLLs are registered before the product-specific ones; PreUninstallTask
             // unregisters them in the reverse order.
             itb.BasicRegisterDlls();
@@ -252,6 +253,7 @@ namespace InstallTasks
 
             if (0 == itb.BasicInitialize("InstallLog.txt"))
             {
+                itb.SetProductType(true, m_bLite);
                 itb.BasicMoveReg();
                 itb.BasicClose();
             }

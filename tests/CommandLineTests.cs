@@ -38,6 +38,17 @@ namespace InstallTasks.Tests
 		}
 
 		[Fact]
+		public void LiteLeavesTheFcParametersInPlace()
+		{
+			SetValue(c_services + @"DcsFcEng\Parameters", "D", "4");
+
+			Assert.Equal(0, Run("sanmelodylite", "base", "preupgrademovereg"));
+
+			Assert.Equal("4", Value(c_services + @"DcsFcEng\Parameters", "D"));
+			Assert.False(KeyExists(@"SYSTEM\CurrentControlSet\Control\StorageTransports\FibreChannel"));
+		}
+
+		[Fact]
 		public void IscsiTimeoutWithoutNumberUses30()
 		{
 			Assert.Equal(0, Run("sanmelody", "base", "iscsitimeout"));
