@@ -8,9 +8,6 @@ namespace InstallTasks.Tests
 	/// </summary>
 	public class BaseTaskTests : MachineTest
 	{
-		const string c_initiator = @"SYSTEM\CurrentControlSet\Control\Class\{4D36E97B-E325-11CE-BFC1-08002BE10318}\0000\Parameters";
-		const string c_transports = @"SYSTEM\CurrentControlSet\Control\StorageTransports\";
-
 		[Fact]
 		public void PreInstallStopsTheServices()
 		{

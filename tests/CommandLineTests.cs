@@ -45,7 +45,7 @@ namespace InstallTasks.Tests
 			Assert.Equal(0, Run("sanmelodylite", "base", "preupgrademovereg"));
 
 			Assert.Equal("4", Value(c_services + @"DcsFcEng\Parameters", "D"));
-			Assert.False(KeyExists(@"SYSTEM\CurrentControlSet\Control\StorageTransports\FibreChannel"));
+			Assert.False(KeyExists(c_transports + "FibreChannel"));
 		}
 
 		[Fact]
@@ -53,7 +53,7 @@ namespace InstallTasks.Tests
 		{
 			Assert.Equal(0, Run("sanmelody", "base", "iscsitimeout"));
 
-			Assert.Equal(30, Value(@"SYSTEM\CurrentControlSet\Control\Class\{4D36E97B-E325-11CE-BFC1-08002BE10318}\0000\Parameters", "MaxRequestHoldTime"));
+			Assert.Equal(30, Value(c_initiator, "MaxRequestHoldTime"));
 		}
 
 		[Fact]

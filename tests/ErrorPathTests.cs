@@ -39,7 +39,7 @@ namespace InstallTasks.Tests
 		{
 			Assert.Equal(1, Run("sanmelody", "base", "preisnsconfig", "no-such-host.invalid"));
 
-			Assert.False(KeyExists(@"SYSTEM\CurrentControlSet\Control\StorageTransports\iSCSI"));
+			Assert.False(KeyExists(c_transports + "iSCSI"));
 		}
 
 		[Fact]

@@ -17,6 +17,8 @@ namespace InstallTasks.Tests
 		protected static readonly string s_windows = Path.Combine(s_root, "windows");
 		static readonly string s_bin = AppDomain.CurrentDomain.BaseDirectory;
 		protected const string c_services = @"SYSTEM\CurrentControlSet\Services\";
+		protected const string c_initiator = @"SYSTEM\CurrentControlSet\Control\Class\{4D36E97B-E325-11CE-BFC1-08002BE10318}\0000\Parameters";
+		protected const string c_transports = @"SYSTEM\CurrentControlSet\Control\StorageTransports\";
 		protected const string c_environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
 
 		static MachineTest()
