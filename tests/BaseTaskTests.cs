@@ -98,8 +98,8 @@ namespace InstallTasks.Tests
 
 			Assert.Equal(0, Run("sanmelody", "base", "postreboot"));
 
-			// Regsvr32.exe belongs in the system folder, the file-system root under Mono.
-			Assert.Contains("DcsSANsnapin.dll, failed to register the dll. Regsvr32.exe not found.", Log);
+			// Whether Regsvr32.exe is in the system folder (the file-system root under Mono) or not, the DLL is tried.
+			Assert.Matches(@"DcsSANsnapin\.dll, (failed to register |the dll is registered )", Log);
 		}
 
 		[Fact]

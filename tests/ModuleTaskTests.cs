@@ -56,7 +56,7 @@ namespace InstallTasks.Tests
 
 			Assert.Equal(0, Run("snapshot", "preuninstall"));
 			Assert.Equal("/bin;", Value(c_environment, "path"));
-			Assert.Contains("DcsSnapshotSnapIn.dll, failed to unregister the dll. Regsvr32.exe not found.", Log);
+			Assert.Matches(@"DcsSnapshotSnapIn\.dll, (failed to unregister |the dll is unregistered )", Log);
 
 			Assert.Equal(0, Run("snapshot", "postuninstall"));
 			Assert.False(KeyExists(c_services + "DcsBFF"));
@@ -69,7 +69,7 @@ namespace InstallTasks.Tests
 
 			Assert.Equal(0, Run("snapshot", "postreboot"));
 
-			Assert.Contains("DcsSnapshotSnapIn.dll, failed to register the dll. Regsvr32.exe not found.", Log);
+			Assert.Matches(@"DcsSnapshotSnapIn\.dll, (failed to register |the dll is registered )", Log);
 		}
 
 		[Fact]
@@ -115,8 +115,8 @@ namespace InstallTasks.Tests
 
 			Assert.Equal(0, Run("aim", "postreboot"));
 
-			Assert.Contains("DcsAimMgmtSnapIn.dll, failed to register the dll. Regsvr32.exe not found.", Log);
-			Assert.Contains("DcsAimMonitorSnapin.dll, failed to register the dll. Regsvr32.exe not found.", Log);
+			Assert.Matches(@"DcsAimMgmtSnapIn\.dll, (failed to register |the dll is registered )", Log);
+			Assert.Matches(@"DcsAimMonitorSnapin\.dll, (failed to register |the dll is registered )", Log);
 		}
 	}
 }
