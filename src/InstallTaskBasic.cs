@@ -596,7 +596,9 @@ namespace InstallTasks
 				
 			if (envreg != null)
 			{
-				String path = envreg.GetValue("path") as String;
+				// Read as stored, so variable references such as %SystemRoot% are kept, and written
+				// back with the value type it had.
+				String path = envreg.GetValue("path", null, RegistryValueOptions.DoNotExpandEnvironmentNames) as String;
 				// Entries are matched together with their trailing semicolon, so "C:\bin" is not
 				// found inside "C:\bin2;". The last entry is matched only if it also ends in a
 				// semicolon.
@@ -613,7 +615,7 @@ namespace InstallTasks
 							path = path + ";";
 
 						path = path + inStr + ";";
-						envreg.SetValue("path", path);
+						envreg.SetValue("path", path, envreg.GetValueKind("path"));
 					}
 				}
 				else
@@ -634,7 +636,7 @@ namespace InstallTasks
 							if (path[dIndex] == ';')
 								path = path.Remove(dIndex, 1);
 						}
-						envreg.SetValue("path", path);
+						envreg.SetValue("path", path, envreg.GetValueKind("path"));
 					}
 				}
 				envreg.Close();

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 namespace InstallTasks.Tests
@@ -13,14 +14,20 @@ namespace InstallTasks.Tests
 		[Fact]
 		public void PathEntryIsAddedOnceAndRemovedWithItsSeparator()
 		{
-			SetValue(c_environment, "path", "A;B;C");
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(c_environment))
+				key.SetValue("path", "%windir%;B;C", RegistryValueKind.ExpandString);
 			InstallTaskBasic task = new InstallTaskBasic();
 
 			task.ChangeEnvironmentVARPathValue("X", true);
 			task.ChangeEnvironmentVARPathValue("X", true);
 			task.ChangeEnvironmentVARPathValue("B", false);
 
-			Assert.Equal("A;C;X;", Value(c_environment, "path"));
+			// The variable reference and the expandable type stay.
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(c_environment))
+			{
+				Assert.Equal("%windir%;C;X;", key.GetValue("path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+				Assert.Equal(RegistryValueKind.ExpandString, key.GetValueKind("path"));
+			}
 		}
 
 		[Theory]
