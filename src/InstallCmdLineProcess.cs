@@ -140,8 +140,8 @@ namespace InstallTasks
 
       try
       {
-        // 1= Find the running processes
-        Process[] ppp = Process.GetProcessesByName(m_pro.StartInfo.FileName);
+        // 1= Find the running processes, by the file name without its folder and extension
+        Process[] ppp = Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(m_pro.StartInfo.FileName));
         Int32 nppp = ppp.GetLength(0);
         if(nppp == 0)
         {
@@ -151,14 +151,14 @@ namespace InstallTasks
         Int32 i;
         for(i = 0; i < nppp; i++)
         {
-          m_pro = ppp[i];
+          Process pro = ppp[i];
           // 3= Kill the process
-          m_pro.Kill();
+          pro.Kill();
 
           // 4= wait for some time if needed
-          if(m_pro.HasExited == false && inTimeout > 0)
+          if(pro.HasExited == false && inTimeout > 0)
           {
-            if(m_pro.WaitForExit(inTimeout) == true)
+            if(pro.WaitForExit(inTimeout) == true)
             {
               // 5= the killed process has exited
               continue;

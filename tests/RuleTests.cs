@@ -68,12 +68,14 @@ namespace InstallTasks.Tests
 				File.Copy("/bin/sleep", program);
 			Process[] started = { Process.Start(program, "60"), Process.Start(program, "60") };
 			InstallCmdLineProcess cmd = new InstallCmdLineProcess();
-			cmd.SetCommandName("itsleeper");
+			cmd.SetCommandName(program);
 			string msg = "";
 
 			Assert.True(cmd.AbortCmd(12000000, ref msg), msg);
 			foreach (Process process in started)
 				Assert.True(process.WaitForExit(5000));
+			// The command keeps its name for the next call.
+			Assert.True(cmd.AbortCmd(12000000, ref msg), msg);
 		}
 	}
 }
