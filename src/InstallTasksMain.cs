@@ -114,9 +114,17 @@ namespace InstallTasks
             }
             else
             {
-              // Convert.ToInt32 throws FormatException on a non-numeric last argument, and nothing
-              // here catches it.
-              timeout = Convert.ToInt32(args[args.Length - 1]);
+              // Words come in any order, so the number is the word that reads as one; with none,
+              // the default of 30 stays.
+              timeout = 30;
+              foreach (string arg in args)
+              {
+                int number;
+                if (Int32.TryParse(arg, out number))
+                {
+                  timeout = number;
+                }
+              }
             }
             sm.BasicSetWINISCSIRegValue(timeout);
             return 0;
