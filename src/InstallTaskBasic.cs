@@ -395,6 +395,7 @@ namespace InstallTasks
 			// A nonzero result is only logged. This method always returns 0, so a failed counter
 			// load never stops the caller.
 			ret = Module.LoadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
+			Marshal.FreeHGlobal(ptrApp);
 
 			if (ret == 0)
 				msg = inAppName + ", successfully load the performance counter";
@@ -417,6 +418,7 @@ namespace InstallTasks
 			ptrApp = Marshal.StringToHGlobalUni("xx " + inAppName);
 			
 			ret = Module.UnloadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
+			Marshal.FreeHGlobal(ptrApp);
 
 			if (ret == 0)
 				msg = inAppName + ", successfully unload the performance counter";
@@ -684,6 +686,7 @@ namespace InstallTasks
 
 						if (BasicRecursiveMoveRegKey(oldSSReg, newSSReg) != 0)
 						{
+							oldReg.Close();
 							return 1;
 						}
 					}

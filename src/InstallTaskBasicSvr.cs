@@ -994,6 +994,8 @@ namespace InstallTasks
 				Registry.LocalMachine.DeleteSubKeyTree(
 										"SOFTWARE\\EvveVex Software");
 			}
+			else if (rkDcsKey != null)
+				rkDcsKey.Close();
 
 
 			// Delete all services keys

@@ -160,9 +160,11 @@ namespace InstallTasks
             // DLLs are unregistered before the drivers are removed, which is the reverse of the
             // order in PostUpgradeToNormal.
             itb.BasicUnregisterDllsFC();            
-            // On failure this returns without BasicClose, unlike the other failure paths here.
             if (0 != itb.BasicUninstallDriversFC())
+            {
+                itb.BasicClose();
                 return 1;
+            }
             itb.BasicClose();
 
             return 0;
@@ -215,9 +217,11 @@ namespace InstallTasks
             if (0 != itb.BasicInitialize("InstallLog.txt"))
                 return 1;
             
-            // On failure this returns 1 without calling BasicClose.
             if (0 != itb.BasicResolveiSNSConfig(inIPAddress))
+            {
+                itb.BasicClose();
                 return 1;
+            }
 
             itb.LogMessages("iSNS server has been configured.");
             itb.BasicClose();
