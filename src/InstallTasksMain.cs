@@ -13,8 +13,8 @@ namespace InstallTasks
     static int gInstallTask;
 
     /// <summary>
-    /// Returns 0 when no arguments or nothing recognized. Returns 1 only when a base post-install
-    /// or pre-uninstall task fails. Tasks 8 and 9 pass back their own result.
+    /// Returns 0 when no arguments or nothing recognized. Returns 1 only when a base post-install,
+    /// pre-uninstall or post-upgrade to normal task fails. Tasks 8 and 9 pass back their own result.
     /// </summary>
     public static int Main(string[] args)
     {
@@ -86,7 +86,10 @@ namespace InstallTasks
             sm.PreUpgradeToLite();
             break;
           case 6:
-            sm.PostUpgradeToNormal();
+            if (sm.PostUpgradeToNormal() != 0)
+            {
+              return 1;
+            }
             break;
           case 7:
             sm.PostRebootTasks();

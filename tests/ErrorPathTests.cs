@@ -32,6 +32,7 @@ namespace InstallTasks.Tests
 			Assert.Contains("DcsSup.sys, failed to install the driver. PnPInstall.exe not found.", Log);
 			Assert.Contains("DcsNull.sys, failed to uninstall the driver. PnPInstall.exe not found.", Log);
 			Assert.DoesNotContain("DcsSds.exe", Log);
+			Assert.Equal(1, Run("sanmelody", "base", "postupgradetonormal"));
 		}
 
 		[Fact]
