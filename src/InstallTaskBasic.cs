@@ -3,7 +3,7 @@ using Microsoft.Win32;
 using System.IO;
 using System.Runtime.InteropServices;
 
-internal class Module {
+internal class LoadPerf {
 	[DllImport("loadperf.dll")]
 	public static extern unsafe uint UnloadPerfCounterTextStringsW(ushort* typeNames, bool isQuietMode);
 
@@ -394,7 +394,7 @@ namespace InstallTasks
 
 			// A nonzero result is only logged. This method always returns 0, so a failed counter
 			// load never stops the caller.
-			ret = Module.LoadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
+			ret = LoadPerf.LoadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
 			Marshal.FreeHGlobal(ptrApp);
 
 			if (ret == 0)
@@ -417,7 +417,7 @@ namespace InstallTasks
 			// counters are unloaded.
 			ptrApp = Marshal.StringToHGlobalUni("xx " + inAppName);
 			
-			ret = Module.UnloadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
+			ret = LoadPerf.UnloadPerfCounterTextStringsW((ushort*)ptrApp.ToPointer(), true);
 			Marshal.FreeHGlobal(ptrApp);
 
 			if (ret == 0)
