@@ -141,17 +141,17 @@ namespace InstallTasks
       try
       {
         // 1= Find the running processes, by the file name without its folder and extension
-        Process[] ppp = Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(m_pro.StartInfo.FileName));
-        Int32 nppp = ppp.GetLength(0);
-        if(nppp == 0)
+        Process[] processes = Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(m_pro.StartInfo.FileName));
+        Int32 nProcesses = processes.GetLength(0);
+        if(nProcesses == 0)
         {
           return true;
         }
 
         Int32 i;
-        for(i = 0; i < nppp; i++)
+        for(i = 0; i < nProcesses; i++)
         {
-          Process pro = ppp[i];
+          Process pro = processes[i];
           // 3= Kill the process
           pro.Kill();
 

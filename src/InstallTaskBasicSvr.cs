@@ -386,7 +386,7 @@ namespace InstallTasks
 		{
             RegistryKey rkDcsKey = null;
             string strSerial;
-            string strBaseWWN = null;
+            string sArgs = String.Empty;
 
             // Update DCS NULL registry BASEWWN key
             rkDcsKey = Registry.LocalMachine.OpenSubKey(
@@ -414,17 +414,14 @@ namespace InstallTasks
             rkDcsKey.SetValue("BaseWWN", strSerial);
             rkDcsKey.Close();
 
-            // The string is reused to hold the driver arguments once BaseWWN has been written.
-            strBaseWWN = "";
-
 			string sFile;
 
 			sFile = m_strTargetDir + "inf\\" + "DcsNull.inf";
-			StringSpaceFormat(sFile, ref strBaseWWN);
-			strBaseWWN = strBaseWWN + " -r";
+			StringSpaceFormat(sFile, ref sArgs);
+			sArgs = sArgs + " -r";
 			int val = -1;
 			if (InstallPNPDriver("DcsNull.sys", 
-						strBaseWWN, 
+						sArgs, 
 						12000000,
                         true) == 0)
 				val = ~val;
@@ -1223,18 +1220,18 @@ namespace InstallTasks
 		public void BasicCleanTemp()
 		{   
 			// Remove all temporary pft* directories in the TEMP directory
-			string strLog = System.Environment.GetEnvironmentVariable("TEMP");
+			string strTemp = System.Environment.GetEnvironmentVariable("TEMP");
 
-			if (strLog.Trim().Length == 0)
+			if (strTemp.Trim().Length == 0)
 				// No temp, hence can't delete
 				return;
 			// A trailing backslash is added so the search pattern is applied inside the directory.
 			// For example, "C:\Temp" becomes "C:\Temp\".
-			if (!strLog.Trim().EndsWith( "\\"))
-				strLog = strLog + "\\";
+			if (!strTemp.Trim().EndsWith( "\\"))
+				strTemp = strTemp + "\\";
 			// Delete recursively the matching directories
-			if (Directory.Exists(strLog))
-				foreach (string strDir in Directory.GetDirectories(strLog, "pft*"))
+			if (Directory.Exists(strTemp))
+				foreach (string strDir in Directory.GetDirectories(strTemp, "pft*"))
 					Directory.Delete(strDir, true);
 			return;
 		}
