@@ -582,7 +582,7 @@ namespace InstallTasks
 			if (StopServiceBasic("DcsSds", 3) != 0)
 				return -1;
 			// Don't bother if it fails
-			BasicStopMastroService();
+			BasicStopMaestroService();
 
 			return 0;
 		}
@@ -1189,7 +1189,7 @@ namespace InstallTasks
 		/// Returns 0 when Maestro is absent or AgentInstalled is not 1. Returns -1 only if stopping
 		/// DMPerfss fails.
 		/// </summary>
-		public int BasicStopMastroService()
+		public int BasicStopMaestroService()
 		{
 			// Check to see if Maestro is installed
 			RegistryKey rkDcsKey = Registry.LocalMachine.OpenSubKey(

@@ -293,7 +293,7 @@ namespace InstallTasks
             return 0;
         }
 
-        public int PostUpgradeLoadPerCounter()
+        public int PostUpgradeLoadPerfCounter()
         {
             System.Console.WriteLine(String.Format("EvveVex SANmelody - Loading performance counters."));
 

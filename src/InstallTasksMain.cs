@@ -135,7 +135,7 @@ namespace InstallTasks
             sm.PostUpgrade200();
             return 0;
           case 14:
-            sm.PostUpgradeLoadPerCounter();
+            sm.PostUpgradeLoadPerfCounter();
             return 0;
         }
       }

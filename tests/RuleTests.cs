@@ -55,7 +55,7 @@ namespace InstallTasks.Tests
 			SetValue(@"SOFTWARE\EvveVex Software\Maestro", "AgentInstalled", inAgentInstalled);
 			SetValue(c_services + "DMPerfss", "Status", "Running");
 
-			Assert.Equal(0, new InstallTaskBasicSvr().BasicStopMastroService());
+			Assert.Equal(0, new InstallTaskBasicSvr().BasicStopMaestroService());
 
 			Assert.Equal(inStatus, Value(c_services + "DMPerfss", "Status"));
 		}
