@@ -844,7 +844,7 @@ namespace InstallTasks
 							continue;
 						}
 
-						sString =  sString + "\\" + "\\Parameters";
+						sString = sString + "\\Parameters";
 
 						rReg = Registry.LocalMachine.OpenSubKey(sString, true);
 

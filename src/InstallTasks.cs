@@ -51,8 +51,7 @@ namespace InstallTasks
             itb.SetProductType(true, m_bLite);
             
             itb.BasicImportRegFiles();
-            // The argument is 60000 / 2000 = 30, worked out at compile time.
-            itb.BasicSetWINISCSIRegValue(60000 / 2000);
+            itb.BasicSetWINISCSIRegValue(30);
             itb.BasicAddEnvironmentPath();
             
             // If driver install fails, the drivers are removed again and the remaining steps
@@ -236,9 +235,7 @@ namespace InstallTasks
         {
             InstallTaskBasicSvr itb = new InstallTaskBasicSvr();
 
-            int nRes = itb.BasicCheckSessionName();
-            
-            return nRes;
+            return itb.BasicCheckSessionName();
         }
 
         public void PreInstallDeleteDcsApp()
@@ -295,7 +292,7 @@ namespace InstallTasks
 
         public int PostUpgradeLoadPerfCounter()
         {
-            System.Console.WriteLine(String.Format("EvveVex SANmelody - Loading performance counters."));
+            System.Console.WriteLine("EvveVex SANmelody - Loading performance counters.");
 
             InstallTaskBasicSvr itb = new InstallTaskBasicSvr();
 
