@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Management;
@@ -260,11 +259,7 @@ namespace InstallTasks
             }
         }
 
-        /// <summary>
-        /// The U1 marshalling reads the flag as a single byte, so unmanaged callers must pass a
-        /// one-byte boolean.
-        /// </summary>
-        public void SetProductType([MarshalAs(UnmanagedType.U1)] bool inSANmelodyLite)
+        public void SetProductType(bool inSANmelodyLite)
         {
             m_bLite = inSANmelodyLite;
         }
