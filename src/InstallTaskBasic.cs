@@ -824,12 +824,12 @@ namespace InstallTasks
 						if (String.Compare(subkey[i], "Properties", true) == 0)					
 							continue;
 
-						String sString;
+						String sKeyName;
 						RegistryKey rNext;
 
-						sString = path + "\\" + subkey[i];
+						sKeyName = path + "\\" + subkey[i];
 
-						rNext = Registry.LocalMachine.OpenSubKey(sString, false);
+						rNext = Registry.LocalMachine.OpenSubKey(sKeyName, false);
 						if (rNext == null)
 						{
 							sReg.Close();
@@ -844,9 +844,9 @@ namespace InstallTasks
 							continue;
 						}
 
-						sString = sString + "\\Parameters";
+						sKeyName = sKeyName + "\\Parameters";
 
-						rReg = Registry.LocalMachine.OpenSubKey(sString, true);
+						rReg = Registry.LocalMachine.OpenSubKey(sKeyName, true);
 
 						if (rReg == null)
 						{
